@@ -91,7 +91,7 @@ namespace LicenseHelper
                 using (var response = (FtpWebResponse)request.GetResponse()) 
                 {
                     using (Stream responseStream = response.GetResponseStream()) {
-                        using (var writeStream = File.Create(args[2] + "\\" + args[3])) {
+                        using (var writeStream = File.Create(Path.Combine(args[2], args[3]))) {
                             CopyStream(responseStream, writeStream);
                         }
                     }
