@@ -82,7 +82,7 @@ namespace LicenseHelper
                 request.UsePassive = true;
                 request.UseBinary = true;
                 request.Timeout = 30000;
-                request.Method = "RETR";
+                request.Method = WebRequestMethods.Ftp.DownloadFile;
                 // This example assumes the FTP site uses anonymous logon.
                 request.Credentials = new NetworkCredential("anonymous", "");
                 if (!Directory.Exists(args[2])) {
